@@ -25,9 +25,16 @@ namespace UnityEngine {
         private static readonly List<Call> buffered = new List<Call>();
         private static readonly ConcurrentQueue<Call> arrived = new ConcurrentQueue<Call>();
 
+        // When the port is taken, this copy stays unconnected.
         public static void InitializeServer( int connections, int listenPort, bool useNat ) {
             listener = new TcpListener( IPAddress.Loopback, listenPort );
-            listener.Start();
+            try {
+                listener.Start();
+            }
+            catch( SocketException e ) {
+                Debug.Log( "InitializeServer failed: " + e.Message );
+                return;
+            }
             isServer = true;
             TcpListener l = listener;
             new Thread( () => {
