@@ -43,10 +43,8 @@ namespace UnityEngine {
                 Send( b, "Update" );
             }
             foreach( Routine r in routines.ToArray() ) {
-                if( !r.owner.gameObject.activeSelf ) {
-                    routines.Remove( r );
-                }
-                else if( Time.time > r.wake && !Step( r ) ) {
+                // A coroutine ends with its object's deactivation, or when it runs out.
+                if( !r.owner.gameObject.activeSelf || (Time.time > r.wake && !Step( r )) ) {
                     routines.Remove( r );
                 }
             }

@@ -53,10 +53,15 @@ public class GameTests : IDisposable {
         Play( "key H", "wait 0.02" );
     }
 
-    // Joins as the overhead player; a bare listener stands for the hosting copy.
-    private void Join() {
+    // A bare listener stands for the hosting copy.
+    private void PointTheLobbyAtAFakeHost() {
         fakeHost.Start();
         Find<NetworkLobby>( "NetworkLobby" ).port = ((IPEndPoint)fakeHost.LocalEndpoint).Port;
+    }
+
+    // Joins as the overhead player.
+    private void Join() {
+        PointTheLobbyAtAFakeHost();
         Play( "key J", "wait 0.02" );
     }
 
@@ -74,8 +79,7 @@ public class GameTests : IDisposable {
 
     [Fact]
     public void Lobby_JoiningWithNoHostStaysInTheLobby() {
-        fakeHost.Start();
-        Find<NetworkLobby>( "NetworkLobby" ).port = ((IPEndPoint)fakeHost.LocalEndpoint).Port;
+        PointTheLobbyAtAFakeHost();
         fakeHost.Stop();
 
         Play( "key J", "wait 0.1" );
