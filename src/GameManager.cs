@@ -172,6 +172,8 @@ public class GameManager : MonoBehaviour {
     public void PlayerCaught() {
         // Sever only
         if( Network.isClient ) return;
+        // A round that is won or lost stays so until the reload.
+        if( state == State.kWin || state == State.kLose ) return;
 
         Debug.Log( "Busted!" );
         if( OnLose != null ) {
@@ -191,6 +193,7 @@ public class GameManager : MonoBehaviour {
     public void PlayerGoal() {
         // Sever only
         if( Network.isClient ) return;
+        if( state == State.kWin || state == State.kLose ) return;
 
         Debug.Log( "WINNAR" );
         if( OnWin != null ) {
@@ -225,10 +228,11 @@ public class GameManager : MonoBehaviour {
 
     /// <summary>
     /// Waits 16 seconds after a win or 10 after a loss, then reloads the current scene, which
-    /// resets every object in it.
+    /// resets every object in it; the round's buffered RPCs are dropped so a later peer starts fresh.
     /// </summary>
     IEnumerator ResetLevel() {
         yield return new WaitForSeconds( state == State.kWin ? 16 : 10 );
+        Network.RemoveRPCsInGroup( 0 );
         Application.LoadLevel( Application.loadedLevel );
     }
 }

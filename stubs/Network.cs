@@ -71,6 +71,13 @@ namespace UnityEngine {
             isServer = isClient = false;
         }
 
+        // Every call is in group 0 here.
+        public static void RemoveRPCsInGroup( int group ) {
+            lock( peers ) {
+                buffered.Clear();
+            }
+        }
+
         // A peer that joins gets the buffered calls first.
         private static void Join( TcpClient client ) {
             BinaryWriter writer = new BinaryWriter( client.GetStream() );

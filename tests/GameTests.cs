@@ -270,13 +270,13 @@ public class GameTests : IDisposable {
     [Fact]
     public void Lose_CaughtByABeamShowsTheLoseScreenAndReloadsAfter10s() {
         Host();
-        Play( "enter LaserBeam3" );
+        Play( "enter LaserBeam3", "enter LaserBeam4", "enter Goal" );
 
         Assert.Equal( GameManager.State.kLose, game.state );
         Assert.True( Playing( "Lose1" ) );
         Assert.False( Playing( "Lose2" ) );
         Assert.Null( GameObject.Find( "Win1" ) );
-        Assert.Contains( "GameManager plays lose_sting", log.ToString() );
+        Assert.Equal( 2, log.ToString().Split( "GameManager plays lose_sting" ).Length );
 
         GameManager before = game;
         Play( "wait 9.9" );
@@ -288,7 +288,7 @@ public class GameTests : IDisposable {
     [Fact]
     public void Win_ReachingTheGoalShowsTheWinScreenAndReloadsAfter16s() {
         Host();
-        Play( "enter Goal" );
+        Play( "enter Goal", "enter LaserBeam3" );
 
         Assert.Equal( GameManager.State.kWin, game.state );
         Assert.True( Playing( "Win1" ) );
@@ -343,12 +343,13 @@ public class GameTests : IDisposable {
     [Fact]
     public void TwoCopies_TextKeysAndLossCrossBetweenThem() {
         Host();
+        Play( "enter Goal", "wait 16.1" );
         Process other = Process.Start( new ProcessStartInfo( "dotnet", "Example.dll" ) {
             WorkingDirectory = AppContext.BaseDirectory,
             RedirectStandardInput = true,
             RedirectStandardOutput = true
         } );
-        other.StandardInput.WriteLine( "key J\ntype open sesame\nwait 3\nlook" );
+        other.StandardInput.WriteLine( "key J\nwait 0.5\nlook\ntype open sesame\nwait 3\nlook" );
         other.StandardInput.Flush();
 
         Stopwatch clock = Stopwatch.StartNew();
@@ -365,6 +366,7 @@ public class GameTests : IDisposable {
         string seen = other.StandardOutput.ReadToEnd();
         other.WaitForExit();
 
+        Assert.DoesNotContain( "win1_movie playing", seen );
         Assert.Contains( "KeyText: text \"Keys:\\nKey1\\n\"", seen );
         Assert.Contains( "PasscodeLock: solid, plays door_open", seen );
         Assert.Contains( "Lose1: movie lose1_movie playing", seen );
