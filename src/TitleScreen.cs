@@ -50,10 +50,10 @@ public class TitleScreen : MonoBehaviour {
 	void Update () {
         elapsedTime += Time.deltaTime;
 
-        float catchYOff = 0.2f;
-        Vector3 catchUpOff = new Vector3(0.0f, 0.0f, -catchYOff);
-        Vector3 catchUpOff2 = new Vector3(0.0f, 0.0f, -catchYOff);
-        Vector3 catchUpToOff = new Vector3(0.0f, 0.0f, -catchYOff);
+        float catchZOff = 0.2f;
+        Vector3 catchUpOff = new Vector3(0.0f, 0.0f, -catchZOff);
+        Vector3 catchUpOff2 = new Vector3(0.0f, 0.0f, -catchZOff);
+        Vector3 catchUpToOff = new Vector3(0.0f, 0.0f, -catchZOff);
 
         float catchUpDur = 0.3f;
 
